@@ -3,7 +3,7 @@
 # http://127.0.0.1:8080/SampleService.asmx until it is stopped. Run as root.
 set -e
 cd "$(dirname "$0")"
-command -v fastcgi-mono-server4 nginx pg_ctlcluster > /dev/null ||
+which fastcgi-mono-server4 nginx pg_ctlcluster > /dev/null ||
   { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-fastcgi-server4 nginx-light postgresql; }
 service postgresql start
 sql() { su postgres -c 'psql -Atq' <<< "$1"; }
