@@ -193,7 +193,7 @@ namespace NorthwindService
           string sql = string.Format("INSERT INTO {0} ({1}, {2}) VALUES (@id, {3})", tableName, idField, addfields, addvalues);
 
           SqlCommand command = new SqlCommand(sql, connection);
-          command.Parameters.AddWithValue("@id", id.Substring(0, 4));
+          command.Parameters.AddWithValue("@id", id.Substring(0, Math.Min(id.Length, 5)));
           command.ExecuteNonQuery();
         }
         scope.Complete();

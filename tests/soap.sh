@@ -35,10 +35,13 @@ check "an unknown id has an empty name" "$(soap GetItemName "<id>ZZZZZ</id>$all"
 soap Update "<id>AROUT</id><updateString>City = 'Paris'</updateString>" > /dev/null
 check "Update sets the City" "$(soap GetItemFields "<id>AROUT</id>$all")" 'City"&gt;Paris&lt;'
 check "Update leaves another customer's City" "$(soap GetItemFields "<id>ALFKI</id>$all")" 'City"&gt;Berlin&lt;'
-soap Insert "<id>NEWCO1</id><addfields>CompanyName</addfields><addvalues>'New Company'</addvalues>" > /dev/null
-check "Insert lists the row under the id's first four characters" "$(soap GetIDList "$all")" '<string>NEWC</string>'
+soap Insert "<id>NEWCO</id><addfields>CompanyName</addfields><addvalues>'New Company'</addvalues>" > /dev/null
+soap Insert "<id>XYZ</id><addfields>CompanyName</addfields><addvalues>'Short Id'</addvalues>" > /dev/null
+ids=$(soap GetIDList "$all")
+check "Insert keeps a five-character id whole" "$ids" '<string>NEWCO</string>'
+check "Insert takes an id shorter than four characters" "$ids" '<string>XYZ</string>'
 soap Delete '<id>ALFKI</id>' > /dev/null
-check "Delete removes the customer" "$(soap GetIDList "$all")" '<GetIDListResult>(<string>(ANATR|AROUT|BERGS|NEWC)</string>)+</GetIDListResult>'
+check "Delete removes the customer" "$(soap GetIDList "$all")" '<GetIDListResult>(<string>(ANATR|AROUT|BERGS|NEWCO|XYZ)</string>)+</GetIDListResult>'
 check "Delete keeps its orders, with CustomerID NULL" \
   "$(PGPASSWORD=northwind psql -h localhost -U northwind -Atc 'SELECT OrderID FROM Orders WHERE CustomerID IS NULL ORDER BY 1' northwind)" '^10643.10692$'
 
