@@ -143,7 +143,7 @@ namespace NorthwindService
           result = command.ExecuteScalar();
       }
 
-      if (result != null)
+      if (result != null && result != DBNull.Value)
         return (string)result;
       return string.Empty;
     }
