@@ -91,7 +91,7 @@ namespace NorthwindService
         builder.AppendFormat(" ({0}=@id)", idField);
 
         SqlCommand command = new SqlCommand(builder.ToString(), connection);
-        command.Parameters.AddWithValue("@id", (object)id ?? string.Empty);
+        command.Parameters.AddWithValue("@id", id ?? string.Empty);
 
         SqlDataReader reader = command.ExecuteReader();
 
@@ -139,7 +139,7 @@ namespace NorthwindService
           builder.AppendFormat("AND ({0})", filter);
 
         SqlCommand command = new SqlCommand(builder.ToString(), connection);
-        command.Parameters.AddWithValue("@id", (object)id ?? string.Empty);
+        command.Parameters.AddWithValue("@id", id ?? string.Empty);
           result = command.ExecuteScalar();
       }
 
@@ -166,7 +166,7 @@ namespace NorthwindService
           string sql = string.Format("UPDATE {0} SET {1} WHERE {2}=@id", tableName, updateString, idField);
 
           SqlCommand command = new SqlCommand(sql, connection);
-          command.Parameters.AddWithValue("@id", (object)id ?? string.Empty);
+          command.Parameters.AddWithValue("@id", id ?? string.Empty);
           command.ExecuteNonQuery();
         }
         scope.Complete(); // if previous code succeeded, change the transaction from Pending to Committed.
@@ -218,7 +218,7 @@ namespace NorthwindService
           string sql = string.Format("DELETE FROM {0} WHERE {1}=@id", tableName, idField);
 
           SqlCommand command = new SqlCommand(sql, connection);
-          command.Parameters.AddWithValue("@id", (object)id ?? string.Empty);
+          command.Parameters.AddWithValue("@id", id ?? string.Empty);
           command.ExecuteNonQuery();
         }
         scope.Complete();
